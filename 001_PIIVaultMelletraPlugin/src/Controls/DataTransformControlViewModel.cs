@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using PIIVaultMelletraPlugin.Models;
+using PluginUtil;
+using WorkbenchPlugin.Views.Plugin.v5;
+
+namespace PIIVaultMelletraPlugin.Controls
+{
+    public class DataTransformControlViewModel : BaseViewModel
+    {
+        private readonly IWorkbenchHost _callbackHost;
+        private readonly IWorkbenchPluginColumn _transformColumn;
+
+
+        public DataTransformControlViewModel(IWorkbenchHost callbackHost,
+            IWorkbenchPluginColumn transformColumn)
+        {
+            _callbackHost = callbackHost;
+            _transformColumn = transformColumn;
+
+            // Kept as the final step of construction.
+            _callbackHost.GetTransformProperties(); //Include As Last Step
+
+        }
+
+        private string _columnName;
+        public string ColumnName
+        {
+            get => _columnName;
+            set
+            {
+                Set(nameof(ColumnName), ref _columnName, value);
+                SavePropertyChanges();
+            }
+        }
+        private SchemaColumnModel _schemaColumn;
+
+        private void SavePropertyChanges()
+        {
+            // Throws if _schemaColumn is null, because nothing in this class assigns it.
+            _callbackHost.SetTransformProperties(_schemaColumn.Serialize(), _transformColumn);
+        }
+
+
+        public void SavePropertyChanges(SchemaColumnModel schemaColumn, string json)
+        {
+            // The column name is passed in, but the column that comes back is always the first job
+            // schema column.
+            var transformColumn = GetSchemaColumn(schemaColumn.ColumnName);
+            _callbackHost.SetTransformProperties(json, transformColumn);
+            // Re-reads the transform properties after each write.
+            _callbackHost.GetTransformProperties();
+        }
+
+        private void LogEvent(LogMessageType logMessageType, string message, Exception ex = null)
+        {
+            _callbackHost.LogEvent(logMessageType, message, ex);
+        }
+        private IWorkbenchPluginColumn GetSchemaColumn(string colName)
+        {
+            IWorkbenchPluginColumn schemaColumn;
+            var source = _callbackHost.GetJobSchemaColumns();
+
+            try
+            {
+                // First throws on an empty list, and indexing at zero in the fallback throws as
+                // well, so an empty schema ends in an exception.
+                schemaColumn = source.First();
+            }
+            catch (Exception)
+            {
+                schemaColumn = source[0];
+
+            }
+
+            return schemaColumn;
+        }
+
+    }
+}

@@ -1,0 +1,4 @@
+internal class MelletraAssemblyInfo
+{
+    public const string Version = "5.0.7460.37975";
+}
