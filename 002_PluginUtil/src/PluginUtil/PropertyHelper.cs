@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace PluginUtil
 {
-    public class PropertyHelper
+    public static class PropertyHelper
     {
         public static T Deserialize<T>(string json) where T : class, new()
         {
@@ -10,7 +10,7 @@ namespace PluginUtil
             // null.
             return (string.IsNullOrEmpty(json) || string.Equals(json, "null")) ? new T() : JsonConvert.DeserializeObject<T>(json);
         }
-        public static string Serialize(object propObj)
+        public static string Serialize(this object propObj)
         {
             return propObj == null ? null : JsonConvert.SerializeObject(propObj);
         }
