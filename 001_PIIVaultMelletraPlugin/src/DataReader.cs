@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using WorkbenchPlugin.Views.Plugin.v5;
 using WorkbenchPlugin.Views.Plugin.v5.DataProvider;
-using WorkbenchPlugin.Views.Plugin.v5.DataProvider.Authentication;
 using WorkbenchPlugin.Views.Plugin.v5.DataReader;
 
 namespace PIIVaultMelletraPlugin
