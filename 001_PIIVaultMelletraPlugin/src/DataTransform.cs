@@ -171,13 +171,12 @@ namespace PIIVaultMelletraPlugin
                 var Env = GetEnvironment();
                 var tkn = new TokenModel();
                 var th = new TokenHelper(tkn);
-                // The token helper is given a new TokenModel here and the result is never copied
-                // into _httpService, unlike GetToken, so the retry uses the same service instance
-                // as the first attempt.
                 var tsk= th.GetTokenAsync(Env, _httpService);
                 var tl = new List<Task>();
                 tl.Add(tsk);
                 Task.WaitAll(tl.ToArray());
+                if (th.tokenSet)
+                    _httpService = new HttpService(tkn.Token, Env);
             }
             response = await _httpService.PutAsync<ProfileResponseModel.Datum>("api/profiles/GetPolyId", profile);
             if (response.Success)
