@@ -42,10 +42,7 @@ namespace PIIVaultMelletraPlugin.Controls
         {            
             // The Value column updates its source on every keystroke, so the parameter objects
             // already hold the typed text when this fires.
-            Task.Run(() => 
-            {
-                SaveChanges();
-            });
+            Dispatcher.InvokeAsync(() => SaveChanges());
         }
 
         public void ProviderPropertiesSaved()
@@ -55,7 +52,7 @@ namespace PIIVaultMelletraPlugin.Controls
         private void VaultParm_LostFocusEvent(object sender, RoutedEventArgs e)
         {
             // Saving on LostFocus also stores a value when the row edit never ends.
-            Task.Factory.StartNew(() => { { SaveChanges(); } }).ConfigureAwait(false);
+            Dispatcher.InvokeAsync(() => SaveChanges());
         }
         private void SaveChanges()
         {
