@@ -70,9 +70,9 @@ namespace PIIVaultMelletraPlugin
             }
             else
             {
-                // The else branch appends to the existing field. Opening the editor again with no
-                // saved properties adds another three placeholders after the first set. The
-                // position-based order (URL, account id, API key) must match what consumers read.
+                // The position-based order (URL, account id, API key) must match what consumers
+                // read.
+                _vaultParamters = new List<PiiVaultParameterModel>();
                 PiiVaultParameterModel p0 = new PiiVaultParameterModel() { VaultParameterName = "PII Vault URL", VaultParameterValue = "https://<servername>:<port number>" };
                 _vaultParamters.Add(p0);
                 PiiVaultParameterModel p1 = new PiiVaultParameterModel() { VaultParameterName = "PII Vault Account Id", VaultParameterValue = "<vault account id>" };
