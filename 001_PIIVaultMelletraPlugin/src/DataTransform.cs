@@ -468,7 +468,6 @@ namespace PIIVaultMelletraPlugin
                 vp.Add(p2);
            }
 
-            transformEditor.dgColumnList.Items.Clear();
             transformEditor.dgColumnList.DataContext = props;
             transformEditor.dgVault.DataContext = vp;
             return transformEditor;
