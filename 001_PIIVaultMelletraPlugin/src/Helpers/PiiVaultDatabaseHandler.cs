@@ -55,11 +55,12 @@ namespace PIIVaultMelletraPlugin.Helpers
         /// Parameters are loaded first so GetEnvironment sees the values saved by the editor. The
         /// query text and timeout play no part in the request.
         /// </summary>
-        public async void ExecuteQuery(string query, int timeout)
+        public void ExecuteQuery(string query, int timeout)
         {
-            //moving this out of the execute query causes the table to not load since execute query is async and doesnt wait
-            await GetVaultParameters();
-            await GetMatchingTableAsync();
+            // Blocks until the table is loaded, so the host's MoveNext and GetRowData right after
+            // see the rows, and a failure reaches the host instead of ending the process.
+            Task.WaitAll(new List<Task> { GetVaultParameters() }.ToArray());
+            Task.WaitAll(new List<Task> { GetMatchingTableAsync() }.ToArray());
         }
 
         private async Task GetVaultParameters()
