@@ -86,7 +86,8 @@ namespace PIIVaultMelletraPlugin
         /// <summary>
         /// Called once per row. The first call loads the configuration, adds the output column and
         /// fetches a token; later calls reuse that state. The returned row always gains one
-        /// trailing value, the identifier, which may be null when the vault lookup failed.
+        /// trailing value, the identifier, which may be null when the vault lookup failed or the
+        /// configuration has no single key column.
         /// </summary>
         public IList<object> ExecuteDataTransform(IList<object> rowData, out bool requiresSchemaUpdate)
         {
@@ -111,20 +112,25 @@ namespace PIIVaultMelletraPlugin
 
             // The vault is called only when the key differs from the previous row's key, so rows
             // sorted by the key column reuse polyId. Unsorted data with repeated keys causes one
-            // call per change of key.
-            if (rowData[_schemaIdColIndex].ToString() != _lastId)
+            // call per change of key. Without a configuration there is nothing to build or redact.
+            if (_originalTransformProperties != null && rowData[_schemaIdColIndex].ToString() != _lastId)
             {
                 
                // BuildProfile also rebuilds _iDColumnIndexes, so the redaction list is refreshed
                // only on rows that reach this branch. Rows with a repeated key reuse the list from
                // the last lookup.
                var ProfileRq = BuildProfile(rowData);
-                var tsk2 = GetPolyId(ProfileRq as ProfileRequestModel.Profile);
-                var tl = new List<Task>();
-                tl.Add(tsk2);
-                // Blocks the row until the lookup finishes; polyId is set inside GetPolyId, not
-                // read from the task result.
-                Task.WaitAll(tl.ToArray());
+                // Only a configuration with exactly one key column (_schemaIdCol) is looked up;
+                // otherwise the key would be read from the wrong column and polyId stays null.
+                if (_schemaIdCol != null)
+                {
+                    var tsk2 = GetPolyId(ProfileRq as ProfileRequestModel.Profile);
+                    var tl = new List<Task>();
+                    tl.Add(tsk2);
+                    // Blocks the row until the lookup finishes; polyId is set inside GetPolyId,
+                    // not read from the task result.
+                    Task.WaitAll(tl.ToArray());
+                }
                 _lastId = ProfileRq.SourceSystemKey;
      
             }
@@ -476,8 +482,7 @@ namespace PIIVaultMelletraPlugin
         /// <summary>
         /// One-time setup for the first row: loads the configuration, checks that exactly one key
         /// column exists, adds the output column if it is missing, and fetches a token. If the
-        /// configuration is null it returns early, and the later row processing has no
-        /// configuration to work with.
+        /// configuration is null it returns early, and the rows come back with a null identifier.
         /// </summary>
         private void TransformRunOnce(List<Task> taskList)
         {
