@@ -371,21 +371,21 @@ namespace PIIVaultMelletraPlugin
 
             }
 
-            // Phones, emails, keys and an address are attached only when no 'Unique Key to
-            // Individual' column was found. With a key column present, only the name, birth date
-            // and gender fields go out with the key.
-            if (!foundMainId)
+            // Phones, emails, keys and an address are attached to the profile of the 'Unique Key to
+            // Individual' column; the profile's lists start out null, so each is made here.
+            if (foundMainId)
             {
                 var phone = new ProfileRequestModel.Phone();
                 if (phoneNumber != null)
                     phone.PhoneNumber = phoneNumber;
-                profile.Phones.Add(phone);
+                profile.Phones = new List<ProfileRequestModel.Phone> { phone };
 
                 var email = new ProfileRequestModel.Email();
                 if (emailAddress != null)
                     email.EmailAddress = emailAddress;
-                profile.Emails.Add(email);
+                profile.Emails = new List<ProfileRequestModel.Email> { email };
 
+                profile.Keys = new List<ProfileRequestModel.Key>();
                 int p = -1;
                 foreach (var val in keyValues)
                 {
@@ -419,7 +419,7 @@ namespace PIIVaultMelletraPlugin
                     Address.County = county;
                 if (country != null)
                     Address.Country = country;
-                profile.Addresses.Add(Address);
+                profile.Addresses = new List<ProfileRequestModel.Address> { Address };
             }
 
             return profile;
