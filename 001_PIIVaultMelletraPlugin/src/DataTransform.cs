@@ -108,12 +108,12 @@ namespace PIIVaultMelletraPlugin
 
             // _schemaIdColIndex is an index into the configured schema columns, but here it is
             // used as an index into rowData, so the two lists must keep the same column order.
-            string ptId=rowData[_schemaIdColIndex].ToString();
+            string ptId=rowData[_schemaIdColIndex]?.ToString();
 
             // The vault is called only when the key differs from the previous row's key, so rows
             // sorted by the key column reuse polyId. Unsorted data with repeated keys causes one
             // call per change of key. Without a configuration there is nothing to build or redact.
-            if (_originalTransformProperties != null && rowData[_schemaIdColIndex].ToString() != _lastId)
+            if (_originalTransformProperties != null && rowData[_schemaIdColIndex]?.ToString() != _lastId)
             {
                 
                // BuildProfile also rebuilds _iDColumnIndexes, so the redaction list is refreshed
@@ -235,116 +235,118 @@ namespace PIIVaultMelletraPlugin
                 switch (piiCol.ColumnType)
                 {
                     case "Unique Key to Individual":
-                        profile.SourceSystemKey = rowData[i].ToString();
+                        profile.SourceSystemKey = rowData[i]?.ToString();
                         foundMainId = true;
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         break;
                     case "First Name":
-                        profile.FirstName = rowData[i].ToString();
+                        profile.FirstName = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Middle Name":
-                        profile.MiddleName = rowData[i].ToString();
+                        profile.MiddleName = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Last Name":
-                        profile.LastName = rowData[i].ToString();
+                        profile.LastName = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Date of Birth":
-                        // Throws on a value DateTime.Parse cannot read, which fails the whole row.
-                        profile.DateOfBirth = DateTime.Parse(rowData[i].ToString());
+                        // Throws on a value DateTime.Parse cannot read, which fails the whole row; a
+                        // null value leaves the date unset.
+                        if (rowData[i] != null)
+                            profile.DateOfBirth = DateTime.Parse(rowData[i].ToString());
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Gender":
-                        profile.Gender = rowData[i].ToString();
+                        profile.Gender = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Phone Number":
-                        phoneNumber = rowData[i].ToString();
+                        phoneNumber = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Phone Type (Home/Cell/Work)":
-                        var PhoneType = rowData[i].ToString();
+                        var PhoneType = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Email Address":
-                        emailAddress = rowData[i].ToString();
+                        emailAddress = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Type of Address":
-                        string AddressType = rowData[i].ToString();
+                        string AddressType = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 1":
-                        streetAddress1 = rowData[i].ToString();
+                        streetAddress1 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 2":
-                        streetAddress2 = rowData[i].ToString();
+                        streetAddress2 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 3":
-                        streetAddress3 = rowData[i].ToString();
+                        streetAddress3 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 4":
-                        streetAddress4 = rowData[i].ToString();
+                        streetAddress4 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "City":
-                        city = rowData[i].ToString();
+                        city = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "State / State Code":
-                        state = rowData[i].ToString();
+                        state = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Post / Zip Code":
-                        postalCode = rowData[i].ToString();
+                        postalCode = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "County":
-                        county = rowData[i].ToString();
+                        county = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Country":
-                        country = rowData[i].ToString();
+                        country = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
@@ -352,13 +354,13 @@ namespace PIIVaultMelletraPlugin
                     case "Additional Key Type (SSN/DL#/Etc.)":
                         // Key types and key values are paired by position later on: the nth type
                         // column goes with the nth value column.
-                        keyTypes.Add(rowData[i].ToString());
+                        keyTypes.Add(rowData[i]?.ToString());
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Additional Key Value":
-                        keyValues.Add(rowData[i].ToString());
+                        keyValues.Add(rowData[i]?.ToString());
                         if (piiCol.IsRedacted)
                             _iDColumnIndexes.Add(i);
                         j++;
