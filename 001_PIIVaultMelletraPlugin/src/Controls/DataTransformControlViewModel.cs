@@ -44,8 +44,7 @@ namespace PIIVaultMelletraPlugin.Controls
 
         public void SavePropertyChanges(SchemaColumnModel schemaColumn, string json)
         {
-            // The column name is passed in, but the column that comes back is always the first job
-            // schema column.
+            // The job schema column of that name, or the first one when none has it.
             var transformColumn = GetSchemaColumn(schemaColumn.ColumnName);
             _callbackHost.SetTransformProperties(json, transformColumn);
             // Re-reads the transform properties after each write.
@@ -63,9 +62,9 @@ namespace PIIVaultMelletraPlugin.Controls
 
             try
             {
-                // First throws on an empty list, and indexing at zero in the fallback throws as
-                // well, so an empty schema ends in an exception.
-                schemaColumn = source.First();
+                // First throws when no column has that name; the fallback then takes the first
+                // column, and on an empty schema it throws as well.
+                schemaColumn = source.First(item => item.Name == colName);
             }
             catch (Exception)
             {
