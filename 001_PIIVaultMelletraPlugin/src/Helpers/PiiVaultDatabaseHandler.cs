@@ -83,7 +83,9 @@ namespace PIIVaultMelletraPlugin.Helpers
             // swaps in a token-carrying one, so /api/match must come after it.
             var environment = GetEnvironment();
             _httpService = new HttpService(environment);
-            await GetTokenAsync(environment);
+            // Without a token the match call is not sent; GetTokenAsync has shown why.
+            if (!await GetTokenAsync(environment))
+                return;
 
             // When the call does not succeed, no table is built and no rows are counted.
             var apiTask = await _httpService.GetAsync<List<MatchedProfileModel>>("/api/match");
@@ -110,6 +112,8 @@ namespace PIIVaultMelletraPlugin.Helpers
                 }
 
             }
+            else
+                _callbackHost.LogEvent(LogMessageType.Error, "PIIVault could not read the matches: " + apiTask.Error.Message, null);
         }
 
         /// <summary>
