@@ -37,7 +37,8 @@ namespace PIIVaultMelletraPlugin.Controls
 
         private void SavePropertyChanges()
         {
-            // Throws if _schemaColumn is null, because nothing in this class assigns it.
+            // Nothing in this class assigns _schemaColumn, and Serialize gives null for null, so
+            // this writes null as the transform properties.
             _callbackHost.SetTransformProperties(_schemaColumn.Serialize(), _transformColumn);
         }
 
