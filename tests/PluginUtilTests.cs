@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using PIIVaultMelletraPlugin;
 using PluginUtil;
@@ -66,9 +67,27 @@ namespace Tests
                 ChangedFrom = oldValue;
             }
 
+            public object Selected;
+            public object Loaded;
+
             public void Save()
             {
                 SaveCount++;
+            }
+
+            public void Select(object item)
+            {
+                Selected = item;
+            }
+
+            public Task Load(object item)
+            {
+                Loaded = item;
+                return Task.FromResult(0);
+            }
+
+            public void Move(int steps)
+            {
             }
 
             public void Dispose()
@@ -98,13 +117,22 @@ namespace Tests
             model.Title = "second";
             Assert.Equal(1, raised);
 
-            var command = (ICommand)model.GetType().GetProperty("SaveCommand").GetValue(model);
-            command.Execute(null);
+            Execute(model, "SaveCommand", null);
             Assert.Equal(1, model.SaveCount);
+            Execute(model, "SelectCommand", "row");
+            Assert.Equal("row", model.Selected);
+            Execute(model, "LoadCommand", "file");
+            Assert.Equal("file", model.Loaded);
+            Assert.Null(model.GetType().GetProperty("MoveCommand"));
 
             ((IDisposable)model).Dispose();
             ((IDisposable)model).Dispose();
             Assert.Equal(1, model.DisposeCount);
+        }
+
+        private static void Execute(object model, string commandName, object parameter)
+        {
+            ((ICommand)model.GetType().GetProperty(commandName).GetValue(model)).Execute(parameter);
         }
 
         [Fact]

@@ -85,19 +85,23 @@ namespace PluginUtil.Mvvm
                 var getIl = getBuilder.GetILGenerator();
                 getIl.Emit(OpCodes.Ldarg_0);
                 // A Task-returning method cannot be bound to an Action directly, so a private
-                // wrapper calls it and drops the Task; the work is started but never awaited, and
-                // its exceptions are not observed.
+                // wrapper calls it, passing on its one parameter if it has one, and drops the Task;
+                // the work is started but never awaited, and its exceptions are not observed.
                 if (method.ReturnType == typeof(System.Threading.Tasks.Task))
                 {
                     var nestedBuilder = typeBuilder.DefineMethod("<get_" + name + ">",
                                                                  MethodAttributes.Private | MethodAttributes.HideBySig,
                                                                  typeof(void),
-                                                                 Type.EmptyTypes);
+                                                                 hasParameters ? new[] { typeof(object) } : Type.EmptyTypes);
                     // The blob is the serialized form of the attribute with no arguments: prolog
                     // bytes plus a zero count of named arguments.
                     nestedBuilder.SetCustomAttribute(typeof(CompilerGeneratedAttribute).GetConstructor(Type.EmptyTypes), new Byte[] { 16, 0, 0, 0 });
                     var nestedIl = nestedBuilder.GetILGenerator();
                     nestedIl.Emit(OpCodes.Ldarg_0);
+                    if (hasParameters)
+                    {
+                        nestedIl.Emit(OpCodes.Ldarg_1);
+                    }
                     nestedIl.Emit(OpCodes.Call, method);
                     nestedIl.Emit(OpCodes.Pop);
                     nestedIl.Emit(OpCodes.Ret);
@@ -110,8 +114,8 @@ namespace PluginUtil.Mvvm
                     getIl.Emit(OpCodes.Ldftn, method);
                 }
 
-                // Any method with parameters is bound as Action<object>; this only matches at
-                // runtime when it takes exactly one parameter typed object.
+                // A method with parameters is bound as Action<object>; IsValidCommand lets through
+                // only those with exactly one parameter typed object.
                 if (!hasParameters)
                 {
                     getIl.Emit(OpCodes.Newobj, typeof(Action).GetConstructor(new [] { typeof(object), typeof(IntPtr) }));
@@ -441,6 +445,8 @@ namespace PluginUtil.Mvvm
             return
                 m.IsPublic &&
                 (m.ReturnType == typeof(void) || m.ReturnType == typeof(Task)) &&
+                (m.GetParameters().Length == 0 ||
+                 m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(object)) &&
                 !m.IsSpecialName &&
                 m.DeclaringType != typeof(Object) &&
                 baseType.GetProperty(possibleName) == null &&
