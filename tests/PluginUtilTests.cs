@@ -70,6 +70,12 @@ namespace Tests
             public object Selected;
             public object Loaded;
 
+            public virtual int Count { get; set; }
+
+            internal void OnCountChanged(int oldValue)
+            {
+            }
+
             public void Save()
             {
                 SaveCount++;
@@ -107,6 +113,8 @@ namespace Tests
         public void FactoryModelRaisesChangesRunsCommandsAndDisposesOnce()
         {
             var model = PluginModelFactory<SampleViewModel>.Create(() => new SampleViewModel { Title = "first" });
+            model.Count = 2;
+            Assert.Equal(2, model.Count);
             var raised = 0;
             ((INotifyPropertyChanged)model).PropertyChanged += (s, e) => { Assert.Equal("Title", e.PropertyName); raised++; };
 

@@ -519,10 +519,10 @@ namespace PluginUtil.Mvvm
 
                     // invoke on changing if exists
                     var onChanging = baseType.GetMethod("On" + property.Name + "Changing", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
-                    // A hook is called when the base type declares it and a subclass can reach it;
-                    // it receives the new value only when it takes exactly one parameter of the
-                    // property's type.
-                    if (onChanging != null && (onChanging.IsPublic || onChanging.IsFamilyOrAssembly || onChanging.IsFamily || onChanging.IsAssembly))
+                    // A hook is called when the base type declares it and a subclass in the generated
+                    // assembly can reach it (public, protected or protected internal); it receives
+                    // the new value only when it takes exactly one parameter of the property's type.
+                    if (onChanging != null && (onChanging.IsPublic || onChanging.IsFamilyOrAssembly || onChanging.IsFamily))
                     {
                         setIL.Emit(OpCodes.Ldarg_0);
                         var pars = onChanging.GetParameters();
@@ -548,7 +548,7 @@ namespace PluginUtil.Mvvm
 
                     // invoke on changed if exists
                     var onChanged = baseType.GetMethod("On" + property.Name + "Changed", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
-                    if (onChanged != null && (onChanged.IsPublic || onChanged.IsFamilyOrAssembly || onChanged.IsFamily || onChanged.IsAssembly))
+                    if (onChanged != null && (onChanged.IsPublic || onChanged.IsFamilyOrAssembly || onChanged.IsFamily))
                     {
                         setIL.Emit(OpCodes.Ldarg_0);
                         var pars = onChanged.GetParameters();
