@@ -113,6 +113,7 @@ namespace Tests
         public void FactoryModelRaisesChangesRunsCommandsAndDisposesOnce()
         {
             var model = PluginModelFactory<SampleViewModel>.Create(() => new SampleViewModel { Title = "first" });
+            Assert.Same(model.GetType(), PluginModelFactory<SampleViewModel>.Create(() => new SampleViewModel()).GetType());
             model.Count = 2;
             Assert.Equal(2, model.Count);
             var raised = 0;

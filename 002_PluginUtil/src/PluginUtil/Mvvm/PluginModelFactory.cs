@@ -43,9 +43,9 @@ namespace PluginUtil.Mvvm
                 throw new ArgumentException("Type " + baseType.Name + " has not been decorated with PluginViewModelAttribute.");
             }
 
-            // Every call emits a new type with a new GUID name, so each Create adds another type
-            // to the shared dynamic module.
-            var generatedType = CreateMvvmClassOverride(baseType);
+            // The type is emitted (and saved when WriteDll is set) on the first call only; later
+            // calls reuse it.
+            var generatedType = _generatedType ?? (_generatedType = CreateMvvmClassOverride(baseType));
             var expression = GetCtorExpression(ctorExpression, generatedType);
             // The rewritten expression still uses the caller's argument expressions, so they are
             // evaluated once, at this Invoke.
@@ -229,8 +229,7 @@ namespace PluginUtil.Mvvm
         {
             var moduleBuilder = GetModuleBuilder(type.Assembly);
             var interfaces = new[] { typeof(INotifyPropertyChanged), typeof(IPluginViewModel), typeof(IDisposable) };
-            // A GUID suffix keeps names unique inside the one shared module, for example
-            // Vm_1a2b..., since the same T may be generated many times.
+            // A GUID suffix gives the type a name of its own, for example Vm_1a2b....
             var typeName = type.Name + "_" + Guid.NewGuid().ToString().Replace('-', '_');
             var typeBuilder = moduleBuilder.DefineType(typeName, TypeAttributes.Public, type, interfaces);
             return typeBuilder;
@@ -254,6 +253,7 @@ namespace PluginUtil.Mvvm
             throw new ArgumentException("ctorExpression");
         }
 
+        private static Type _generatedType;
         private static ModuleBuilder _moduleBuilder;
         private static AssemblyBuilder assemblyBuilder;
 
