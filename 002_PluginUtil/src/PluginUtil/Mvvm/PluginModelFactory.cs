@@ -95,7 +95,7 @@ namespace PluginUtil.Mvvm
                                                                  hasParameters ? new[] { typeof(object) } : Type.EmptyTypes);
                     // The blob is the serialized form of the attribute with no arguments: prolog
                     // bytes plus a zero count of named arguments.
-                    nestedBuilder.SetCustomAttribute(typeof(CompilerGeneratedAttribute).GetConstructor(Type.EmptyTypes), new Byte[] { 16, 0, 0, 0 });
+                    nestedBuilder.SetCustomAttribute(typeof(CompilerGeneratedAttribute).GetConstructor(Type.EmptyTypes), new Byte[] { 1, 0, 0, 0 });
                     var nestedIl = nestedBuilder.GetILGenerator();
                     nestedIl.Emit(OpCodes.Ldarg_0);
                     if (hasParameters)
