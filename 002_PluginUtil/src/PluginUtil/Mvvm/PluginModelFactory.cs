@@ -444,6 +444,7 @@ namespace PluginUtil.Mvvm
             var possibleName = m.Name + "Command";
             return
                 m.IsPublic &&
+                !m.IsStatic &&
                 (m.ReturnType == typeof(void) || m.ReturnType == typeof(Task)) &&
                 (m.GetParameters().Length == 0 ||
                  m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType == typeof(object)) &&
