@@ -17,6 +17,9 @@ namespace PIIVaultMelletraPlugin.Helpers
     public class HttpService
     {
         private static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions(JsonSerializerDefaults.Web);
+        // One client for every call, so a long transform reuses its connections; the token and
+        // address go on each request.
+        private static readonly HttpClient Client = new HttpClient();
 
         private readonly string _token;
         private readonly PiiVaultEnvironment _environment;
@@ -53,7 +56,6 @@ namespace PIIVaultMelletraPlugin.Helpers
             {
                 // The login url is built absolute by TokenHelper; the others are paths.
                 var address = url.Contains("://") ? url : _environment.BaseApiUrl.TrimEnd('/') + "/" + url.TrimStart('/');
-                using (var client = new HttpClient())
                 using (var request = new HttpRequestMessage(method, new Uri(address)))
                 {
                     if (_token != null)
@@ -61,7 +63,7 @@ namespace PIIVaultMelletraPlugin.Helpers
                     if (body != null)
                         request.Content = new StringContent(JsonSerializer.Serialize(body, body.GetType(), JsonOptions), Encoding.UTF8, "application/json");
 
-                    var sendTask = client.SendAsync(request);
+                    var sendTask = Client.SendAsync(request);
                     Task.WaitAll(new List<Task> { sendTask }.ToArray());
                     var reply = sendTask.Result;
                     var readTask = reply.Content.ReadAsStringAsync();
