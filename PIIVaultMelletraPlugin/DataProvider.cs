@@ -14,7 +14,7 @@ namespace PIIVaultMelletraPlugin
     {
             #region Fields
             private IWorkbenchHost _callbackHost;
-            private  List<PiiVaultParameterModel> _vaultParamters=new List<PiiVaultParameterModel>();
+            private  List<PiiVaultParameterModel> _vaultParameters=new List<PiiVaultParameterModel>();
 
             #endregion
 
@@ -53,7 +53,7 @@ namespace PIIVaultMelletraPlugin
 
             // The handler receives the parameter list that is current at this moment. It is filled
             // only after GetDataProviderEditor has run; before that, the list is empty.
-            return new Helpers.PiiVaultDatabaseHandler(_callbackHost,_vaultParamters);
+            return new Helpers.PiiVaultDatabaseHandler(_callbackHost,_vaultParameters);
             }
 
             public IWorkbenchDataProviderPluginEditor GetDataProviderEditor()
@@ -66,21 +66,21 @@ namespace PIIVaultMelletraPlugin
             {
                 var vConfig = PropertyHelper.Deserialize<VaultConfigurationModel>(props);
                 // Replaces the list instance, so any handler created earlier keeps the old list.
-                _vaultParamters = vConfig.VaultParameters;
+                _vaultParameters = vConfig.VaultParameters;
             }
             else
             {
                 // The position-based order (URL, account id, API key) must match what consumers
                 // read.
-                _vaultParamters = new List<PiiVaultParameterModel>();
+                _vaultParameters = new List<PiiVaultParameterModel>();
                 PiiVaultParameterModel p0 = new PiiVaultParameterModel() { VaultParameterName = "PII Vault URL", VaultParameterValue = "https://<servername>:<port number>" };
-                _vaultParamters.Add(p0);
+                _vaultParameters.Add(p0);
                 PiiVaultParameterModel p1 = new PiiVaultParameterModel() { VaultParameterName = "PII Vault Account Id", VaultParameterValue = "<vault account id>" };
-                _vaultParamters.Add(p1);
+                _vaultParameters.Add(p1);
                 PiiVaultParameterModel p2 = new PiiVaultParameterModel() { VaultParameterName = "PII Vault API Key", VaultParameterValue = "<vault API key>" };
-                _vaultParamters.Add(p2);
+                _vaultParameters.Add(p2);
             }
-            DataEditor.dgVault.DataContext = _vaultParamters;
+            DataEditor.dgVault.DataContext = _vaultParameters;
             return DataEditor;
         }
 

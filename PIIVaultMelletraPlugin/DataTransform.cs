@@ -32,7 +32,7 @@ namespace PIIVaultMelletraPlugin
         private string polyId;
         public PIIType pIIType;
 
-        private List<int> _iDColumnIndexes = new List<int>();
+        private List<int> _redactedColumnIndexes = new List<int>();
         public enum OrderStatus
         {
             None,
@@ -63,7 +63,7 @@ namespace PIIVaultMelletraPlugin
             }
         }
 
-        private  List<PiiVaultParameterModel> _vaultParamters=new List<PiiVaultParameterModel>();
+        private  List<PiiVaultParameterModel> _vaultParameters=new List<PiiVaultParameterModel>();
         public string _token;
         private List<Task> taskList = new List<Task>();
         public void ApplyJobChanges(IList<IWorkbenchJobChange> jobChanges)
@@ -116,9 +116,9 @@ namespace PIIVaultMelletraPlugin
             if (_originalTransformProperties != null && rowData[_schemaIdColIndex]?.ToString() != _lastId)
             {
                 
-               // BuildProfile also rebuilds _iDColumnIndexes, so the redaction list is refreshed
-               // only on rows that reach this branch. Rows with a repeated key reuse the list from
-               // the last lookup.
+               // BuildProfile also rebuilds _redactedColumnIndexes, so the redaction list is
+               // refreshed only on rows that reach this branch. Rows with a repeated key reuse the
+               // list from the last lookup.
                var ProfileRq = BuildProfile(rowData);
                 // Only a configuration with exactly one key column (_schemaIdCol) is looked up;
                 // otherwise the key would be read from the wrong column and polyId stays null.
@@ -149,7 +149,7 @@ namespace PIIVaultMelletraPlugin
         /// </summary>
         private void RedactPii(IList<object> rowData)
         {
-            foreach (int c in _iDColumnIndexes)
+            foreach (int c in _redactedColumnIndexes)
             {
                 rowData[c] = "<Redacted>";
             }
@@ -223,7 +223,7 @@ namespace PIIVaultMelletraPlugin
             List<string> keyTypes = new List<string>();
             List<string> keyValues = new List<string>();
 
-            _iDColumnIndexes = new List<int>();
+            _redactedColumnIndexes = new List<int>();
             // Starts at -1 and is incremented before use, so the first column is index 0.
             int i = -1;
             int j = 0;
@@ -238,24 +238,24 @@ namespace PIIVaultMelletraPlugin
                         profile.SourceSystemKey = rowData[i]?.ToString();
                         foundMainId = true;
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         break;
                     case "First Name":
                         profile.FirstName = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Middle Name":
                         profile.MiddleName = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Last Name":
                         profile.LastName = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Date of Birth":
@@ -264,91 +264,91 @@ namespace PIIVaultMelletraPlugin
                         if (rowData[i] != null)
                             profile.DateOfBirth = DateTime.Parse(rowData[i].ToString());
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Gender":
                         profile.Gender = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Phone Number":
                         phoneNumber = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Phone Type (Home/Cell/Work)":
                         var PhoneType = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Email Address":
                         emailAddress = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Type of Address":
                         string AddressType = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 1":
                         streetAddress1 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 2":
                         streetAddress2 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 3":
                         streetAddress3 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Address Line 4":
                         streetAddress4 = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "City":
                         city = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "State / State Code":
                         state = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Post / Zip Code":
                         postalCode = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "County":
                         county = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Country":
                         country = rowData[i]?.ToString();
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Additional Key Type (SSN/DL#/Etc.)":
@@ -356,13 +356,13 @@ namespace PIIVaultMelletraPlugin
                         // column goes with the nth value column.
                         keyTypes.Add(rowData[i]?.ToString());
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     case "Additional Key Value":
                         keyValues.Add(rowData[i]?.ToString());
                         if (piiCol.IsRedacted)
-                            _iDColumnIndexes.Add(i);
+                            _redactedColumnIndexes.Add(i);
                         j++;
                         break;
                     default:
@@ -493,7 +493,7 @@ namespace PIIVaultMelletraPlugin
             var vConfig = PropertyHelper.Deserialize<VaultConfigurationModel>(_callbackHost.GetTransformProperties());
             if (vConfig == null)
                 return;
-            _vaultParamters = vConfig.VaultParameters;
+            _vaultParameters = vConfig.VaultParameters;
             _originalTransformProperties = vConfig.SchemaColumns;
 
             LogEvent(LogMessageType.Info, "*************************************** PII Vault **************************************");
@@ -572,15 +572,15 @@ namespace PIIVaultMelletraPlugin
         /// </summary>
         private PiiVaultEnvironment GetEnvironment()
         {
-            if (_vaultParamters == null)
+            if (_vaultParameters == null)
                 return new PiiVaultEnvironment();
 
             var retVal = new PiiVaultEnvironment();
-            if (Guid.TryParse(_vaultParamters[1].VaultParameterValue, out Guid testGuid))
+            if (Guid.TryParse(_vaultParameters[1].VaultParameterValue, out Guid testGuid))
             {
-                retVal.BaseApiUrl = _vaultParamters[0].VaultParameterValue;
-                retVal.AccountId = Guid.Parse(_vaultParamters[1].VaultParameterValue);
-                retVal.ApiKey = _vaultParamters[2].VaultParameterValue;
+                retVal.BaseApiUrl = _vaultParameters[0].VaultParameterValue;
+                retVal.AccountId = Guid.Parse(_vaultParameters[1].VaultParameterValue);
+                retVal.ApiKey = _vaultParameters[2].VaultParameterValue;
             }
             return retVal;
         }

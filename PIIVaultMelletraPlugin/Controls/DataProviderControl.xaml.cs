@@ -60,8 +60,8 @@ namespace PIIVaultMelletraPlugin.Controls
             DataGrid grd = (DataGrid)dgVault;
             // ItemsSource must be a List<PiiVaultParameterModel>, or the cast throws
             // InvalidCastException.
-            string result1 = Newtonsoft.Json.JsonConvert.SerializeObject(new VaultConfigurationModel { VaultParameters = (List<PiiVaultParameterModel>)grd.ItemsSource});
-            _viewModel.SavePropertyChanges(result1);
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new VaultConfigurationModel { VaultParameters = (List<PiiVaultParameterModel>)grd.ItemsSource});
+            _viewModel.SavePropertyChanges(json);
         }
     }
 }

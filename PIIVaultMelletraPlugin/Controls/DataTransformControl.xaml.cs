@@ -59,7 +59,7 @@ namespace PIIVaultMelletraPlugin.Controls
 
         }
 
-        private void dgVault_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
+        private void DataGrid_RowEditEnding(object sender, DataGridRowEditEndingEventArgs e)
         {
             // Deferred through the dispatcher so the save runs after the grid has committed the
             // edit, not while the row is still being edited.
@@ -109,7 +109,7 @@ namespace PIIVaultMelletraPlugin.Controls
             SaveChanges();
         }
 
-        private void dgColumnList_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+        private void dgVault_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
             Dispatcher.InvokeAsync(() => SaveChanges());
 

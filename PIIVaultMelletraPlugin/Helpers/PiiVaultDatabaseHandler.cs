@@ -38,12 +38,12 @@ namespace PIIVaultMelletraPlugin.Helpers
         /// Read by position in GetEnvironment: index 0 is the base URL, 1 the account id, 2 the API
         /// key.
         /// </summary>
-        private List<PiiVaultParameterModel> _vaultParamters = new List<PiiVaultParameterModel>();
+        private List<PiiVaultParameterModel> _vaultParameters = new List<PiiVaultParameterModel>();
 
-        public PiiVaultDatabaseHandler(IWorkbenchHost hostObj, List<PiiVaultParameterModel> vaultParamters)
+        public PiiVaultDatabaseHandler(IWorkbenchHost hostObj, List<PiiVaultParameterModel> vaultParameters)
         {
             _callbackHost = hostObj;
-            _vaultParamters = vaultParamters;
+            _vaultParameters = vaultParameters;
         }
 
         public void Close()
@@ -65,15 +65,15 @@ namespace PIIVaultMelletraPlugin.Helpers
 
         private async Task GetVaultParameters()
         {
-            var temp = _callbackHost.GetProviderProperties();
+            var providerProperties = _callbackHost.GetProviderProperties();
             // A serialized null reference is the text "null". In that case and on null, the
             // parameters given to the constructor are kept.
-            if (temp != null && temp != "null")
+            if (providerProperties != null && providerProperties != "null")
             {
-                var vaultConfiguration = PluginUtil.PropertyHelper.Deserialize<VaultConfigurationModel>(temp);
+                var vaultConfiguration = PluginUtil.PropertyHelper.Deserialize<VaultConfigurationModel>(providerProperties);
                 // If the saved configuration has no VaultParameters, this becomes null and
                 // GetEnvironment returns an empty environment.
-                _vaultParamters = vaultConfiguration.VaultParameters;
+                _vaultParameters = vaultConfiguration.VaultParameters;
             }
         }
 
@@ -88,8 +88,8 @@ namespace PIIVaultMelletraPlugin.Helpers
                 return;
 
             // When the call does not succeed, no table is built and no rows are counted.
-            var apiTask = await _httpService.GetAsync<List<MatchedProfileModel>>("/api/match");
-            if (apiTask.Success)
+            var response = await _httpService.GetAsync<List<MatchedProfileModel>>("/api/match");
+            if (response.Success)
             {
                 _dataTable = new DataTable();
                 // These column names differ from those given by GetColumnName. GetRowData reads by
@@ -99,7 +99,7 @@ namespace PIIVaultMelletraPlugin.Helpers
                 _dataTable.Columns.Add("Poly-Anonymous Id2");
                 _dataTable.Columns.Add("MatchedByProcess");
                 _dataTable.Columns.Add("ConfidenceLevel");
-                foreach (var row in apiTask.Data)
+                foreach (var row in response.Data)
                 {
                     DataRow dr = _dataTable.NewRow();
                     dr["Poly-Match Id"] = row.MatchId;
@@ -113,7 +113,7 @@ namespace PIIVaultMelletraPlugin.Helpers
 
             }
             else
-                _callbackHost.LogEvent(LogMessageType.Error, "PIIVault could not read the matches: " + apiTask.Error.Message, null);
+                _callbackHost.LogEvent(LogMessageType.Error, "PIIVault could not read the matches: " + response.Error.Message, null);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace PIIVaultMelletraPlugin.Helpers
         private PiiVaultEnvironment GetEnvironment()
         {
             // With no parameters, the account id is Guid.Empty and the URL and key are null.
-            if (_vaultParamters == null)
+            if (_vaultParameters == null)
             {
                 return new PiiVaultEnvironment();
             }
@@ -205,11 +205,11 @@ namespace PIIVaultMelletraPlugin.Helpers
             var environment = new PiiVaultEnvironment();
             // The list needs at least three entries or indexing throws. If entry 1 is not a Guid,
             // nothing is copied, not even the URL and key.
-            if (Guid.TryParse(_vaultParamters[1].VaultParameterValue, out Guid newGuid))
+            if (Guid.TryParse(_vaultParameters[1].VaultParameterValue, out Guid newGuid))
             {
-                environment.BaseApiUrl = _vaultParamters[0].VaultParameterValue;
-                environment.AccountId = Guid.Parse(_vaultParamters[1].VaultParameterValue);
-                environment.ApiKey = _vaultParamters[2].VaultParameterValue;
+                environment.BaseApiUrl = _vaultParameters[0].VaultParameterValue;
+                environment.AccountId = Guid.Parse(_vaultParameters[1].VaultParameterValue);
+                environment.ApiKey = _vaultParameters[2].VaultParameterValue;
             }
 
             return environment;

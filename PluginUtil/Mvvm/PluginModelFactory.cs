@@ -32,7 +32,7 @@ namespace PluginUtil.Mvvm
         /// </summary>
         public static T Create(Expression<Func<T>> ctorExpression)
         {
-            ValidateCtroExpression(ctorExpression);
+            ValidateCtorExpression(ctorExpression);
 
             var baseType = typeof(T);
 
@@ -359,12 +359,12 @@ namespace PluginUtil.Mvvm
             // Add and remove read and write the field without Interlocked, so subscribing from
             // several threads at the same time can lose a handler.
             var addIL = addBuilder.GetILGenerator();
-            var deleGateCombine = typeof(Delegate).GetMethod("Combine", new[] { typeof(Delegate), typeof(Delegate) });
+            var delegateCombine = typeof(Delegate).GetMethod("Combine", new[] { typeof(Delegate), typeof(Delegate) });
             addIL.Emit(OpCodes.Ldarg_0);
             addIL.Emit(OpCodes.Ldarg_0);
             addIL.Emit(OpCodes.Ldfld, inpcField);
             addIL.Emit(OpCodes.Ldarg_1);
-            addIL.Emit(OpCodes.Call, deleGateCombine);
+            addIL.Emit(OpCodes.Call, delegateCombine);
             // Combine and Remove return Delegate, so the result must be cast back before it is
             // stored in the typed field.
             addIL.Emit(OpCodes.Castclass, typeof(PropertyChangedEventHandler));
@@ -382,12 +382,12 @@ namespace PluginUtil.Mvvm
                 new[] { typeof(PropertyChangedEventHandler) });
 
             var removeIL = removeBuilder.GetILGenerator();
-            var deleGateRemove = typeof(Delegate).GetMethod("Remove", new[] { typeof(Delegate), typeof(Delegate) });
+            var delegateRemove = typeof(Delegate).GetMethod("Remove", new[] { typeof(Delegate), typeof(Delegate) });
             removeIL.Emit(OpCodes.Ldarg_0);
             removeIL.Emit(OpCodes.Ldarg_0);
             removeIL.Emit(OpCodes.Ldfld, inpcField);
             removeIL.Emit(OpCodes.Ldarg_1);
-            removeIL.Emit(OpCodes.Call, deleGateRemove);
+            removeIL.Emit(OpCodes.Call, delegateRemove);
             removeIL.Emit(OpCodes.Castclass, typeof(PropertyChangedEventHandler));
             removeIL.Emit(OpCodes.Stfld, inpcField);
             removeIL.Emit(OpCodes.Ret);
@@ -571,7 +571,7 @@ namespace PluginUtil.Mvvm
             }
         }
 
-        private static void ValidateCtroExpression(Expression<Func<T>> ctorExpression)
+        private static void ValidateCtorExpression(Expression<Func<T>> ctorExpression)
         {
             if (ctorExpression == null)
             {
