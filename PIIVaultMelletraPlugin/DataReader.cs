@@ -125,7 +125,6 @@ namespace PIIVaultMelletraPlugin
         {
             _rowData = new List<SortedList<string, object>>();
 
-            var odbcHandler = _dataProvider.GetDatabaseResultHandler();
             _handler.ExecuteQuery("", 0);
         }
 

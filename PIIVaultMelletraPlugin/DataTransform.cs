@@ -124,7 +124,7 @@ namespace PIIVaultMelletraPlugin
                 // otherwise the key would be read from the wrong column and polyId stays null.
                 if (_schemaIdCol != null)
                 {
-                    var tsk2 = GetPolyId(ProfileRq as ProfileRequestModel.Profile);
+                    var tsk2 = GetPolyId(ProfileRq);
                     var tl = new List<Task>();
                     tl.Add(tsk2);
                     // Blocks the row until the lookup finishes; polyId is set inside GetPolyId,
@@ -164,7 +164,6 @@ namespace PIIVaultMelletraPlugin
         {
 
            
-            var d1 = JsonConvert.SerializeObject(profile);
             var response = await _httpService.PutAsync<ProfileResponseModel.Datum> ("api/profiles/GetPolyId", profile);
             if (response.Success)
             {
@@ -463,7 +462,6 @@ namespace PIIVaultMelletraPlugin
 
                     ProfileSchemaCol.ColumnName = col.Name;
                     ProfileSchemaCol.IsRedacted = false;
-                    var row = new DataGridRow();
                     props.Add(ProfileSchemaCol);
                 }
                 // GetEnvironment reads these parameters by position (0 URL, 1 account id, 2 API
@@ -588,14 +586,12 @@ namespace PIIVaultMelletraPlugin
         public IWorkbenchPluginColumn GetSchemaColumnModel(string colName)
         {
             // First throws InvalidOperationException when no column has that name.
-            var x = _originalExecutionSchema.First(item => item.Name == colName);
-            return x;
+            return _originalExecutionSchema.First(item => item.Name == colName);
         }
 
         public SchemaColumnModel GetSchemaPiiColumn(string colName)
         {
-            var x = _originalTransformProperties.First(item => item.ColumnName == colName);
-            return x;
+            return _originalTransformProperties.First(item => item.ColumnName == colName);
         }
 
         public IList<SchemaColumnModel> GetSchemaPiiColumns()

@@ -57,10 +57,9 @@ namespace PIIVaultMelletraPlugin.Controls
         private void SaveChanges()
         {
             Task.Delay(100);
-            DataGrid grd = (DataGrid)dgVault;
             // ItemsSource must be a List<PiiVaultParameterModel>, or the cast throws
             // InvalidCastException.
-            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new VaultConfigurationModel { VaultParameters = (List<PiiVaultParameterModel>)grd.ItemsSource});
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new VaultConfigurationModel { VaultParameters = (List<PiiVaultParameterModel>)dgVault.ItemsSource});
             _viewModel.SavePropertyChanges(json);
         }
     }

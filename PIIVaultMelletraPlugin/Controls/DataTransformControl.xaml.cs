@@ -68,19 +68,15 @@ namespace PIIVaultMelletraPlugin.Controls
 
         private void SetSchemaColumns()
         {
-            // Reads the grid from a shallow copy of the control; the copy shares the same grid, so
-            // this is the live column list.
-            var dgColumns = ((DataTransformControl)MemberwiseClone()).dgColumnList;
             // The cast requires ItemsSource to be a List of SchemaColumnModel; any other
             // collection type throws here.
-            _VaultConfigurationModel.SchemaColumns = (List<SchemaColumnModel>)dgColumns.ItemsSource;
+            _VaultConfigurationModel.SchemaColumns = (List<SchemaColumnModel>)dgColumnList.ItemsSource;
         }
 
         private void SetParameters()
         {
-            var dgParameters = ((DataTransformControl)MemberwiseClone()).dgVault;
             // The cast requires ItemsSource to be a List of PiiVaultParameterModel.
-            _VaultConfigurationModel.VaultParameters = (List<PiiVaultParameterModel>)dgParameters.ItemsSource;
+            _VaultConfigurationModel.VaultParameters = (List<PiiVaultParameterModel>)dgVault.ItemsSource;
         }
 
         private string GetVaultParametersJson()

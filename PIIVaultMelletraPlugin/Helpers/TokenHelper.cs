@@ -38,7 +38,6 @@ namespace PIIVaultMelletraPlugin.Helpers
                 tokenSet = true;
                 token = response.Data.Token;
                 _tokenModel.Token = token;
-                httpService = new HttpService(token, environment);
                 retBool = true;
 
             }
