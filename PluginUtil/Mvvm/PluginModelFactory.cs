@@ -159,7 +159,7 @@ namespace PluginUtil.Mvvm
                 // The flag is set to false before the base constructor runs, so base code that
                 // disposes during construction still marks the object disposed.
                 ctorIl.Emit(OpCodes.Ldarg_0);
-                ctorIl.Emit(OpCodes.Ldc_I4_0, 0);
+                ctorIl.Emit(OpCodes.Ldc_I4_0);
                 ctorIl.Emit(OpCodes.Stfld, disposedField);
                 ctorIl.Emit(OpCodes.Ldarg_0);
                 for (var i = 0; i < args.Length; i++)
@@ -297,9 +297,9 @@ namespace PluginUtil.Mvvm
         private static void ImplementIDisposable(TypeBuilder typeBuilder, FieldBuilder inpcField, Type baseType, FieldBuilder disposedField)
         {
             const MethodAttributes attributes = MethodAttributes.Public
-                                                | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final | MethodAttributes.HideBySig | MethodAttributes.VtableLayoutMask;
+                                                | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final | MethodAttributes.HideBySig;
 
-            var disposeMethod = typeBuilder.DefineMethod("Dispose", attributes, typeof(void), new Type[0]);
+            var disposeMethod = typeBuilder.DefineMethod("Dispose", attributes, typeof(void), Type.EmptyTypes);
 
             var il = disposeMethod.GetILGenerator();
             il.DeclareLocal(typeof(Boolean));
@@ -347,7 +347,7 @@ namespace PluginUtil.Mvvm
             // add add_PropertyChanged method
             const MethodAttributes methodAttributes = MethodAttributes.Public
                                                       | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final | MethodAttributes.HideBySig
-                                                      | MethodAttributes.VtableLayoutMask | MethodAttributes.SpecialName;
+                                                      | MethodAttributes.SpecialName;
 
             var addBuilder = typeBuilder.DefineMethod(
                 "add_PropertyChanged",
@@ -399,8 +399,7 @@ namespace PluginUtil.Mvvm
         private static MethodBuilder ImplementIPluginViewModel(TypeBuilder typeBuilder, FieldBuilder inpcField)
         {
             const MethodAttributes methodAttributes = MethodAttributes.Public
-                                                      | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final | MethodAttributes.HideBySig
-                                                      | MethodAttributes.VtableLayoutMask;
+                                                      | MethodAttributes.NewSlot | MethodAttributes.Virtual | MethodAttributes.Final | MethodAttributes.HideBySig;
 
             // implement RaisePropertyChanged
             var baseMethod = typeof(IPluginViewModel).GetMethod("RaisePropertyChanged");
