@@ -8,10 +8,8 @@ using WorkbenchPlugin.Views.Plugin.v5.DataTransform;
 using PIIVaultMelletraPlugin.Models;
 using PIIVaultMelletraPlugin.Helpers;
 using PluginUtil;
-using Newtonsoft.Json;
 using System.Text.Json;
 using System.Threading.Tasks;
-using System.Windows.Controls;
 using System.ComponentModel;
 
 namespace PIIVaultMelletraPlugin
